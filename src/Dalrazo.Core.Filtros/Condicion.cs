@@ -129,6 +129,8 @@ namespace Dalrazo.Filtros {
             Expression v_comparador;
             if(v_valorDePropiedad.Type==typeof(string)) {
                 v_comparador = Expression.Constant(p_criterio.SensibleMayusculas ? StringComparer.CurrentCulture : StringComparer.CurrentCultureIgnoreCase);
+            } else if(v_valorDePropiedad.Type.IsEnum) {
+                v_comparador = Expression.Constant(typeof(Comparer<>).MakeGenericType(v_valorDePropiedad.Type).GetProperty("Default").GetValue(null));
             } else {
                 v_comparador = Expression.Constant(comparadores[v_valorDePropiedad.Type]);
             }

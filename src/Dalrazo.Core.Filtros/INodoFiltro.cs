@@ -1,0 +1,7 @@
+namespace Dalrazo.Filtros
+{
+    public interface INodoFiltro
+    {
+        void Acepta(IVisitanteNodoFiltro p_visitante);
+    }
+}

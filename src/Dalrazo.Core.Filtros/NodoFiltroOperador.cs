@@ -1,0 +1,10 @@
+namespace Dalrazo.Filtros
+{
+    public enum NodoFiltroOperador
+    {
+        Menor,
+        Mayor,
+        MenorIgual,
+        MayorIgual
+    }
+}

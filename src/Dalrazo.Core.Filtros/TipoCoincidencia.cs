@@ -1,0 +1,9 @@
+namespace Dalrazo.Filtros
+{
+    public enum TipoCoincidencia
+    {
+        Exacta,
+        Patron,
+        Condicion
+    }
+}
