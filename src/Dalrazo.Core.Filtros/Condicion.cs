@@ -90,8 +90,8 @@ namespace Dalrazo.Filtros {
                 );
                 if(!v_where.Equals(Expression.Constant(true))) {
                     // añadimos el filtro
-                    LambdaExpression v_filtro0 = Expression.Lambda(v_where, v_parametroWhere);
-                    v_valorDePropiedad = Expression.Call(typeof(Enumerable), "Where", new Type[] { v_tipoBase }, v_valorDePropiedad, v_filtro0);
+                    LambdaExpression v_filtroWhere = Expression.Lambda(v_where, v_parametroWhere);
+                    v_valorDePropiedad = Expression.Call(typeof(Enumerable), "Where", new Type[] { v_tipoBase }, v_valorDePropiedad, v_filtroWhere);
                 }
 
                 // la instancia para las comparaciones es nueva, pero es de la misma base de enumerable
@@ -125,14 +125,14 @@ namespace Dalrazo.Filtros {
             return v_valorDePropiedad;
         }
 
-        private static Expression GeneraComparador(Criterio p_criterio, Expression v_valorDePropiedad) {
+        private static Expression GeneraComparador(Criterio p_criterio, Expression p_valorDePropiedad) {
             Expression v_comparador;
-            if(v_valorDePropiedad.Type==typeof(string)) {
+            if(p_valorDePropiedad.Type==typeof(string)) {
                 v_comparador = Expression.Constant(p_criterio.SensibleMayusculas ? StringComparer.CurrentCulture : StringComparer.CurrentCultureIgnoreCase);
-            } else if(v_valorDePropiedad.Type.IsEnum) {
-                v_comparador = Expression.Constant(typeof(Comparer<>).MakeGenericType(v_valorDePropiedad.Type).GetProperty("Default").GetValue(null));
+            } else if(p_valorDePropiedad.Type.IsEnum) {
+                v_comparador = Expression.Constant(typeof(Comparer<>).MakeGenericType(p_valorDePropiedad.Type).GetProperty("Default").GetValue(null));
             } else {
-                v_comparador = Expression.Constant(comparadores[v_valorDePropiedad.Type]);
+                v_comparador = Expression.Constant(comparadores[p_valorDePropiedad.Type]);
             }
 
             return v_comparador;

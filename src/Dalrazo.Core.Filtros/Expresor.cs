@@ -43,13 +43,13 @@ namespace Dalrazo.Filtros
             protected set;
         }
 
-        public void Inicializa(Expression v_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_convertidor)
+        public void Inicializa(Expression p_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_convertidor)
         {
             SensibleMayusculas = p_sensibleMayusculas;
             Comparador = p_comparador;
             Convertidor = p_convertidor;
-            Propiedad = v_propiedad;
-            MetodoComparar = p_comparador.Type.GetMethod("Compare", new Type[] {v_propiedad.Type, v_propiedad.Type});
+            Propiedad = p_propiedad;
+            MetodoComparar = p_comparador.Type.GetMethod("Compare", new Type[] {p_propiedad.Type, p_propiedad.Type});
             Expr = Expression.Constant(true);
         }
 

@@ -29,11 +29,11 @@ namespace Dalrazo.Filtros
             return impresor.Texto;
         }
 
-        public Expression DameExpresion<T>(Expression v_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_conversor) where T : IExpresor, new()
+        public Expression DameExpresion<T>(Expression p_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_conversor) where T : IExpresor, new()
         {
             var expresor = new T();
 
-            expresor.Inicializa(v_propiedad, p_comparador, p_sensibleMayusculas, p_conversor);
+            expresor.Inicializa(p_propiedad, p_comparador, p_sensibleMayusculas, p_conversor);
 
             nodo.Acepta((IVisitanteNodoFiltro)expresor);
 

@@ -10,6 +10,6 @@ namespace Dalrazo.Filtros
             get;
         }
 
-        void Inicializa(Expression v_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_convertidor);
+        void Inicializa(Expression p_propiedad, Expression p_comparador, Boolean p_sensibleMayusculas, Func<String, Object>? p_convertidor);
     }
 }
