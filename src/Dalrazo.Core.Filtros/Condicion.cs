@@ -172,7 +172,7 @@ namespace Dalrazo.Filtros {
             { typeof(ushort?),  p_busqueda=>string.IsNullOrEmpty(p_busqueda)?(ushort)0:ushort.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },
 
             { typeof(int),      p_busqueda=>int.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },
-            { typeof(int?),     p_busqueda=>string.IsNullOrEmpty(p_busqueda)?(int)0:int.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },
+            { typeof(int?),     p_busqueda=>string.IsNullOrEmpty(p_busqueda)?0:int.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },
 
             { typeof(uint),     p_busqueda=>uint.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },
             { typeof(uint?),    p_busqueda=>string.IsNullOrEmpty(p_busqueda)?(uint)0:uint.Parse(p_busqueda, System.Globalization.CultureInfo.InvariantCulture) },

@@ -71,15 +71,12 @@ namespace Dalrazo.Filtros
         {
             p_nodo.Valor.Acepta(this);
 
-            Expression expresion = Expr;
-
-            Expr = Expression.Not(expresion);
+            Expr = Expression.Not(Expr);
         }
 
         public virtual void Visita(NodoFiltroPatron p_nodo)
         {
             Object valor = Convertidor(p_nodo.Texto);
-            UnaryExpression valorConvertido = Expression.Convert(Expression.Constant(valor), typeof(String));
 
             MethodInfo comparador = typeof(UtilidadesOracle).GetMethod("OracleLike", BindingFlags.NonPublic|BindingFlags.Public|BindingFlags.Static, null, new Type[] {typeof(String), typeof(String)}, new ParameterModifier[0]);
 
